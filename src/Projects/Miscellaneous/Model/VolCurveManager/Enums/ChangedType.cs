@@ -1,0 +1,9 @@
+namespace VolCurveManager.Enums
+{
+    public enum ChangedType
+    {
+        Par = 0,
+        Up = 1,
+        Down = 2
+    }
+}

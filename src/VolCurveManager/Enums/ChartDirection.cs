@@ -1,0 +1,10 @@
+namespace VolCurveManager.Enums
+{
+    public enum ChartDirection
+    {
+        ZoomIn,
+        ZoomOut,
+        PanLeft,
+        PanRight
+    }
+}

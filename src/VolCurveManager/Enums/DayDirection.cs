@@ -1,0 +1,8 @@
+namespace VolCurveManager.Enums
+{
+    public enum DayDirection
+    {
+        Add,
+        Subtract
+    }
+}

@@ -1,0 +1,10 @@
+namespace VolCurveManager.Enums
+{
+    public enum FitType
+    {
+        None,
+        User,
+        Autofit,
+        Settlement
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace VolCurveManager.Models
+{
+    public class TradingTimeInfo
+    {
+        public DateTime OpenTime { get; set; }
+
+        public DateTime CloseTime { get; set; }
+    }
+}
