@@ -1,6 +1,5 @@
 using SciChart.Charting.ChartModifiers;
 using SciChart.Charting.Visuals;
-using SciChart.Charting.Visuals.Annotations;
 using SciChart.Core.Utility.Mouse;
 using System;
 

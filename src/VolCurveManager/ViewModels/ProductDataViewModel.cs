@@ -5,7 +5,6 @@ using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Command;
 using VolCurveManager.Enums;
 using VolCurveManager.Models;
-using VolCurveManager.Utility;
 
 namespace VolCurveManager.ViewModels
 {
@@ -25,7 +24,7 @@ namespace VolCurveManager.ViewModels
 
         private ProductData m_objData = new ProductData();
 
-        public ProductDataViewModel(int? iUniKey)
+        public ProductDataViewModel(int? iUniKey = null)
         {
             m_objData.FitType = FitType.None;
             m_objData.QuoteChangedType = ChangedType.Par;

@@ -258,11 +258,11 @@ namespace VolCurveManager.ViewModels
                         + ",Price=" + objData.Price
                         + ",IV=" + objData.IV
                         + ",PSkw=" + objData.PSkw
-                        + ",PSkw=" + objData.PSkwChanged
-                        + ",PSkw=" + objData.PSkwPercentageChanged
+                        + ",PSkwChanged=" + objData.PSkwChanged
+                        + ",PSkwPercentageChanged=" + objData.PSkwPercentageChanged
                         + ",CSkw=" + objData.CSkw
-                        + ",CSkw=" + objData.CSkwChanged
-                        + ",CSkw=" + objData.CSkwPercentageChanged
+                        + ",CSkwChanged=" + objData.CSkwChanged
+                        + ",CSkwPercentageChanged=" + objData.CSkwPercentageChanged
                         + ",Spd=" + objData.Spd
                         + ",SpdPercent=" + objData.SpdPercent
                         + ",Days=" + objData.Days
@@ -272,8 +272,8 @@ namespace VolCurveManager.ViewModels
                         + ",CIV25=" + objData.CIV25
                         + ",PIV25=" + objData.PIV25
                         + ",FIV=" + objData.FIV
-                        + ",FIV=" + objData.FIVChanged
-                        + ",FIV=" + objData.FIVPercentageChanged
+                        + ",FIVChanged=" + objData.FIVChanged
+                        + ",FIVPercentageChanged=" + objData.FIVPercentageChanged
                         + ",FCIV25=" + objData.FCIV25
                         + ",FPIV25=" + objData.FPIV25
                         + ",CTail=" + objData.CTail

@@ -831,27 +831,7 @@ namespace VolCurveManager.ViewModels
                 var data = new JObject();
                 data["RequestFunc"] = "Curve";
 
-                string symbol = "";
-                foreach (var item in dict_price_symbol.Values)
-                {
-                    if (item.StartsWith("TC.O"))
-                    {
-                        var adj = TCoreAPI.Util.GetInstrumentInfo(item).SetPRIADJ;
-                        var items = item.Split('.');
-                        for (int i = 0; i <= 4; i++)
-                        {
-                            if (symbol.Length > 0)
-                                symbol += ".";
-
-                            if (i == 3 && !string.IsNullOrEmpty(adj))
-                                symbol += items[i].Replace(adj, "");
-                            else
-                                symbol += items[i];
-                        }
-                        break;
-                    }
-                }
-                data["Unsub"] = symbol;
+                data["Unsub"] = GetCurveSymbol();
                 var value = data.ToString(Formatting.None);
                 VolCurveManagerModule.m_objGreekServices.SetCustomGreekSetting(value);
                 VolCurveManagerModule.m_objCommonLogs.Debug(this, $@"[DeleteIV] SetCustomGreeksSetting {value}");
@@ -860,6 +840,34 @@ namespace VolCurveManager.ViewModels
             {
                 WriteLog(string.Format("{0}", ex), true);
             }
+        }
+
+        /// <summary>
+        /// 曲線設定的商品前綴 (選擇權序號前五段, 去除調整註記)
+        /// </summary>
+        public string GetCurveSymbol()
+        {
+            string symbol = "";
+            foreach (var item in dict_price_symbol.Values)
+            {
+                if (item.StartsWith("TC.O"))
+                {
+                    var adj = TCoreAPI.Util.GetInstrumentInfo(item).SetPRIADJ;
+                    var items = item.Split('.');
+                    for (int i = 0; i <= 4; i++)
+                    {
+                        if (symbol.Length > 0)
+                            symbol += ".";
+
+                        if (i == 3 && !string.IsNullOrEmpty(adj))
+                            symbol += items[i].Replace(adj, "");
+                        else
+                            symbol += items[i];
+                    }
+                    break;
+                }
+            }
+            return symbol;
         }
 
         #endregion

@@ -188,6 +188,11 @@ namespace VolCurveManager.Views
             }));
             }
 
+        private void ColumnChooser_Closed(object sender, EventArgs e)
+        {
+            m_objViewModel.RefreshColumnVisibilityCommand.Execute(null);
+        }
+
         private void WriteLog(string strMsg = "", bool bIsException = false, [CallerMemberName] string strCallerName = "")
         {
             VolCurveManagerModule.WriteLog($"[{m_strVarietyNameCode}-{m_iUniKey}][ProductInfoView]{strCallerName}() {strMsg}", bIsException);

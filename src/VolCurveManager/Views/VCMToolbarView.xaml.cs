@@ -3,12 +3,9 @@ using Puzzle.Predefine.Domains;
 using System.Windows.Controls;
 using System.Windows;
 using System.ComponentModel;
-using Puzzle.Interfaces.StrategyClientSideServices.ProxyModels.Query.Methods;
 using TCoreAPI;
 using Puzzle.Interfaces.Infrastructure;
-using Puzzle.Interfaces.StrategyClientSideServices.ProxyModels.Command;
 using System.Runtime.CompilerServices;
-using Puzzle.Interfaces.StrategyClientSideServices.ProxyModels.Query;
 
 namespace VolCurveManager.Views
 {
