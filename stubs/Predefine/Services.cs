@@ -61,11 +61,13 @@ namespace Puzzle.Services
         }
     }
 
-    /// <summary>Records each subscription call; raises its events with the data handed to it.</summary>
+    /// <summary>Records each subscription call; raises its events with the data handed to it, a subscription with the symbol's latest.</summary>
     public class QuoteService : IQuoteService
     {
         private readonly Dictionary<string, List<HistoryTickData>> m_mapHistoryTick = new Dictionary<string, List<HistoryTickData>>();
         private readonly Dictionary<string, List<MatchListData>> m_mapMatchList = new Dictionary<string, List<MatchListData>>();
+        private readonly Dictionary<string, QuoteData> m_mapQuote = new Dictionary<string, QuoteData>();
+        private readonly Dictionary<string, GreeksData> m_mapGreeks = new Dictionary<string, GreeksData>();
 
         /// <summary>Every Sub/UnSub call, as "Name symbol".</summary>
         public List<string> Calls { get; } = new List<string>();
@@ -77,9 +79,19 @@ namespace Puzzle.Services
         public event Action<string, int, int, int> OnHistoryTickData;
         public event Action<string, int, int, int> OnMatchListData;
 
-        public void PublishQuoteData(QuoteData objData) => OnQuoteData?.Invoke(objData.Symbol, objData);
+        /// <summary>Hands in a symbol's quote: raised now, and again to each later subscription of the symbol.</summary>
+        public void PublishQuoteData(QuoteData objData)
+        {
+            lock (m_mapQuote) m_mapQuote[objData.Symbol] = objData;
+            OnQuoteData?.Invoke(objData.Symbol, objData);
+        }
 
-        public void PublishGreeksData(GreeksData objData) => OnGreeksData?.Invoke(objData.Symbol, objData);
+        /// <summary>Hands in a symbol's greeks: raised now, and again to each later subscription of the symbol.</summary>
+        public void PublishGreeksData(GreeksData objData)
+        {
+            lock (m_mapGreeks) m_mapGreeks[objData.Symbol] = objData;
+            OnGreeksData?.Invoke(objData.Symbol, objData);
+        }
 
         public void PublishUserDefineData(UserDefineData objData) => OnUserDefineData?.Invoke(objData.Symbol, objData);
 
@@ -97,11 +109,27 @@ namespace Puzzle.Services
             lock (m_mapMatchList) m_mapMatchList[strSymbol] = arrData;
         }
 
-        public void SubSymbol(string strSymbol) => Record("SubSymbol", strSymbol);
+        public void SubSymbol(string strSymbol)
+        {
+            Record("SubSymbol", strSymbol);
+            QuoteData objData;
+            lock (m_mapQuote) m_mapQuote.TryGetValue(strSymbol, out objData);
+            if (objData != null)
+                OnQuoteData?.Invoke(strSymbol, objData);
+        }
+
+        public void SubGreeks(string strSymbol, string strGreeksType)
+        {
+            Record("SubGreeks", strSymbol);
+            GreeksData objData;
+            lock (m_mapGreeks) m_mapGreeks.TryGetValue(strSymbol, out objData);
+            if (objData != null)
+                OnGreeksData?.Invoke(strSymbol, objData);
+        }
+
         public void UnSubSymbol(string strSymbol) => Record("UnSubSymbol", strSymbol);
         public void SubUserDefine(string strSymbol, string strParam) => Record("SubUserDefine", strSymbol);
         public void UnSubUserDefine(string strSymbol, string strParam) => Record("UnSubUserDefine", strSymbol);
-        public void SubGreeks(string strSymbol, string strGreeksType) => Record("SubGreeks", strSymbol);
         public void UnSubGreeks(string strSymbol, string strGreeksType) => Record("UnSubGreeks", strSymbol);
         public void UnSubMatchList(string strSymbol, int iStartTime, int iEndTime) => Record("UnSubMatchList", strSymbol);
         public void UnSubHistoryTick(string strSymbol, int iStartTime, int iEndTime, string strGreeksType) => Record("UnSubHistoryTick", strSymbol);
