@@ -27,8 +27,12 @@ namespace VolCurveManagerHost
             ClassTypeInfo objClassTypeInfo = CreateOptionClass(objQuoteService);
             objSymbolInfoService.AddClassTypeInfo(objClassTypeInfo);
             objSymbolInfoService.SetReady();
+            LanguageSupport objLanguageSupport = new LanguageSupport();
+            objLanguageSupport.Strings["VolCurveManager.OptionMonth"] = "Option month";
+            objLanguageSupport.Strings["VolCurveManager.Underling"] = "Underlying";
+            objLanguageSupport.Strings["VolCurveManager.UnderlingF"] = "Underlying(F)";
             new VolCurveManagerModule(objEventPlatformFactory, objSymbolInfoService, objQuoteService, new GreeksService(),
-                new LanguageSupport(), new CommonLogs(), new GlobalSetting());
+                objLanguageSupport, new CommonLogs(), new GlobalSetting());
 
             Application objApp = new Application();
             Window objMainWindow = new Window { Title = "VolCurveManager", Width = 1400, Height = 800 };

@@ -95,6 +95,11 @@ namespace VolCurveManager.Views
         public void Dispose(bool bIsWidgetClose)
         {
             m_objViewModel.Dispose(bIsWidgetClose);
+            if (bIsWidgetClose)
+            {
+                m_objColumnVisibilityChangedEventPlatform.Unsubscribe(OnRefreshColumnVisibility);
+                m_objColumnDisplayIndexChangedEventPlatform.Unsubscribe(OnRefreshColumnDisplayIndex);
+            }
         }
 
         private void DataGrid_ColumnReordered(object sender, DataGridColumnEventArgs e)

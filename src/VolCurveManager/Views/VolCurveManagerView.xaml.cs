@@ -291,6 +291,8 @@ namespace VolCurveManager.Views
         public override void Dispose()
         {
             WriteLog();
+            m_objSymbolInfoService.ServiceReady -= M_objSymbolInfoService_ServiceReady;
+            m_objQuoteService.OnSubSecurityClear -= OnSubSecurityClear;
             ClearData(true);
         }
 
@@ -299,6 +301,7 @@ namespace VolCurveManager.Views
         /// </summary>
         private void ClearData(bool bIsWidgetClose)
         {
+            m_objMouseCardInfoEventPlatform?.Unsubscribe(OnMouseCardInfo);
             m_objProductExpirationView.Dispose(bIsWidgetClose);
             m_objATMVolatilityGraphView.Dispose(bIsWidgetClose);
             m_objVolatilityCurveGraphView.Dispose(bIsWidgetClose);
