@@ -107,46 +107,39 @@ namespace SciChart.Charting.Visuals
         protected override void OnMouseLeftButtonDown(MouseButtonEventArgs e)
         {
             base.OnMouseLeftButtonDown(e);
-            ModifierMouseArgs objArgs = ToModifierArgs(e, 0);
-            foreach (ChartModifierBase objModifier in Modifiers)
-            {
-                if (e.ClickCount == 2)
-                    objModifier.OnModifierDoubleClick(objArgs);
-                else
-                    objModifier.OnModifierMouseDown(objArgs);
-            }
+            if (e.ClickCount == 2)
+                NotifyModifiers(e, 0, (objModifier, objArgs) => objModifier.OnModifierDoubleClick(objArgs));
+            else
+                NotifyModifiers(e, 0, (objModifier, objArgs) => objModifier.OnModifierMouseDown(objArgs));
         }
 
         protected override void OnMouseMove(MouseEventArgs e)
         {
             base.OnMouseMove(e);
-            ModifierMouseArgs objArgs = ToModifierArgs(e, 0);
-            foreach (ChartModifierBase objModifier in Modifiers)
-                objModifier.OnModifierMouseMove(objArgs);
+            NotifyModifiers(e, 0, (objModifier, objArgs) => objModifier.OnModifierMouseMove(objArgs));
         }
 
         protected override void OnMouseLeftButtonUp(MouseButtonEventArgs e)
         {
             base.OnMouseLeftButtonUp(e);
-            ModifierMouseArgs objArgs = ToModifierArgs(e, 0);
-            foreach (ChartModifierBase objModifier in Modifiers)
-                objModifier.OnModifierMouseUp(objArgs);
+            NotifyModifiers(e, 0, (objModifier, objArgs) => objModifier.OnModifierMouseUp(objArgs));
         }
 
         protected override void OnMouseWheel(MouseWheelEventArgs e)
         {
             base.OnMouseWheel(e);
-            ModifierMouseArgs objArgs = ToModifierArgs(e, e.Delta);
-            foreach (ChartModifierBase objModifier in Modifiers)
-                objModifier.OnModifierMouseWheel(objArgs);
+            NotifyModifiers(e, e.Delta, (objModifier, objArgs) => objModifier.OnModifierMouseWheel(objArgs));
         }
 
-        private ModifierMouseArgs ToModifierArgs(MouseEventArgs e, int iDelta)
+        private void NotifyModifiers(MouseEventArgs e, int iDelta, Action<ChartModifierBase, ModifierMouseArgs> objHook)
         {
-            foreach (ChartModifierBase objModifier in Modifiers)
-                objModifier.ParentSurface = this;
             MouseModifier enumModifier = (Keyboard.Modifiers & ModifierKeys.Control) != 0 ? MouseModifier.Ctrl : MouseModifier.None;
-            return new ModifierMouseArgs(e.GetPosition(this), enumModifier, iDelta);
+            ModifierMouseArgs objArgs = new ModifierMouseArgs(e.GetPosition(this), enumModifier, iDelta);
+            foreach (ChartModifierBase objModifier in Modifiers)
+            {
+                objModifier.ParentSurface = this;
+                objHook(objModifier, objArgs);
+            }
         }
     }
 }
