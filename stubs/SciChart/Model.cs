@@ -66,7 +66,13 @@ namespace SciChart.Charting.Visuals.PointMarkers
 {
     public abstract class BasePointMarker : FrameworkElement
     {
-        public Color Stroke { get; set; }
+        public static readonly DependencyProperty StrokeProperty = DependencyProperty.Register(nameof(Stroke), typeof(Color), typeof(BasePointMarker));
+
+        public Color Stroke
+        {
+            get { return (Color)GetValue(StrokeProperty); }
+            set { SetValue(StrokeProperty, value); }
+        }
     }
 
     public class EllipsePointMarker : BasePointMarker
