@@ -791,8 +791,8 @@ namespace VolCurveManager.ViewModels
                             objItemViewModel.ColorChanged += ATMColorChanged;
                             SelectorItem.Add(objItemViewModel);
                         }
-                        RestoreHideLine();
                         RestoreSetting();
+                        RestoreHideLine();
                         UpdateLoadingBar();
                         m_objWidgetSetting = null;
                     }

@@ -468,6 +468,7 @@ namespace VolCurveManager.ViewModels
                             objArg.SelectedMonth = "";
                         }
                     }
+                    m_objRestoreSetting = null;
                 }
                 else
                 {

@@ -317,6 +317,7 @@ namespace VolCurveManager.Views
             this.Dispatcher.Invoke(() =>
             {
                 borderForInfor.Visibility = Visibility.Visible;
+                (FindResource("InfoCardMoveIn") as Storyboard)?.Begin(this);
             });
         }
 
