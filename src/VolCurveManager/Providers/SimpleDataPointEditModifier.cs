@@ -115,10 +115,12 @@ namespace VolCurveManager.Providers
         {
             try
             {
+                // 只在開始編輯時記住原點位
+                bool bIsStart = (bool)obj && !m_bIsEdit;
                 m_bIsEdit = (bool)obj;
                 m_iDragIndex = -1;
                 WriteLog($"IsEdit:{m_bIsEdit}");
-                if (!m_bIsEdit)
+                if (!bIsStart)
                 {
                     return;
                 }
@@ -137,18 +139,19 @@ namespace VolCurveManager.Providers
         {
             try
             {
-                m_objViewModel.isEditingPoint = false;
                 XyDataSeries<double, double> objSeries = GetUserSeries();
                 if (objSeries == null)
                 {
                     return;
                 }
+                Dictionary<double, double> mapEditIV = new Dictionary<double, double>();
                 var data = new JObject();
                 data["RequestFunc"] = "Curve";
                 data["Sub"] = m_objViewModel.GetCurveSymbol();
                 for (int i = 0; i < objSeries.Count; i++)
                 {
                     double dStrike = objSeries.XValues[i];
+                    mapEditIV[dStrike] = objSeries.YValues[i];
                     string strSymbol;
                     if (dStrike == m_objViewModel.m_Underlying_G_price)
                     {
@@ -161,6 +164,7 @@ namespace VolCurveManager.Providers
                     }
                     data[strSymbol] = objSeries.YValues[i];
                 }
+                m_objViewModel.RecordEditIV(mapEditIV);
                 var value = data.ToString(Formatting.None);
                 VolCurveManagerModule.m_objGreekServices.SetCustomGreekSetting(value);
                 WriteLog($"SetCustomGreeksSetting {value}");
@@ -169,13 +173,16 @@ namespace VolCurveManager.Providers
             {
                 WriteLog($"{ex}", true);
             }
+            finally
+            {
+                m_objViewModel.isEditingPoint = false;
+            }
         }
 
         private void OnEditCancel(object obj)
         {
             try
             {
-                m_objViewModel.isEditingPoint = false;
                 XyDataSeries<double, double> objSeries = GetUserSeries();
                 if (objSeries != null)
                 {
@@ -187,6 +194,10 @@ namespace VolCurveManager.Providers
             catch (Exception ex)
             {
                 WriteLog($"{ex}", true);
+            }
+            finally
+            {
+                m_objViewModel.isEditingPoint = false;
             }
         }
         #endregion

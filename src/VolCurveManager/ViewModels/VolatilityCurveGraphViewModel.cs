@@ -783,6 +783,22 @@ namespace VolCurveManager.ViewModels
         }
 
         /// <summary>
+        /// 編輯後的點位成為選擇月份的記錄隱波
+        /// </summary>
+        public void RecordEditIV(Dictionary<double, double> mapEditIV)
+        {
+            try
+            {
+                if (null != m_objCurrentArgs)
+                    m_mapRecordIVData[m_objCurrentArgs.SelectedMonth] = mapEditIV;
+            }
+            catch (Exception ex)
+            {
+                WriteLog(string.Format("{0}", ex), true);
+            }
+        }
+
+        /// <summary>
         /// 保存點位
         /// </summary>
         private void SaveIV(object obj)
