@@ -31,7 +31,7 @@ namespace VolCurveManagerHost
             objLanguageSupport.Strings["VolCurveManager.OptionMonth"] = "Option month";
             objLanguageSupport.Strings["VolCurveManager.Underling"] = "Underlying";
             objLanguageSupport.Strings["VolCurveManager.UnderlingF"] = "Underlying(F)";
-            new VolCurveManagerModule(objEventPlatformFactory, objSymbolInfoService, objQuoteService, new GreeksService(),
+            new VolCurveManagerModule(objEventPlatformFactory, objSymbolInfoService, objQuoteService, new GreeksService(objQuoteService),
                 objLanguageSupport, new CommonLogs(), new GlobalSetting());
 
             Application objApp = new Application();

@@ -1,6 +1,7 @@
 // Stand-ins for the Puzzle platform's services (the platform is a host program): plain working
 // implementations of the interfaces the plug-in's module is handed, for the host example and the
-// tests. They keep what they are sent and raise their events with the data the host part hands them.
+// tests. They raise their events with the data the host part hands them; the greeks service turns
+// its spreads' legs into the spread symbols' quotes.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -61,16 +62,16 @@ namespace Puzzle.Services
         }
     }
 
-    /// <summary>Records each subscription call; raises its events with the data handed to it, a subscription with the symbol's latest.</summary>
+    /// <summary>Raises its events with the data handed to it; a subscription with the symbol's latest, as a feed sends a snapshot.</summary>
     public class QuoteService : IQuoteService
     {
         private readonly Dictionary<string, List<HistoryTickData>> m_mapHistoryTick = new Dictionary<string, List<HistoryTickData>>();
         private readonly Dictionary<string, List<MatchListData>> m_mapMatchList = new Dictionary<string, List<MatchListData>>();
         private readonly Dictionary<string, QuoteData> m_mapQuote = new Dictionary<string, QuoteData>();
-        private readonly Dictionary<string, GreeksData> m_mapGreeks = new Dictionary<string, GreeksData>();
+        private readonly Dictionary<string, UserDefineData> m_mapUserDefine = new Dictionary<string, UserDefineData>();
 
-        /// <summary>Every Sub/UnSub call, as "Name symbol".</summary>
-        public List<string> Calls { get; } = new List<string>();
+        /// <summary>The latest greeks per symbol, per greeks type.</summary>
+        private readonly Dictionary<string, Dictionary<string, GreeksData>> m_mapGreeks = new Dictionary<string, Dictionary<string, GreeksData>>();
 
         public event Action<string> OnSubSecurityClear;
         public event Action<string, QuoteData> OnQuoteData;
@@ -86,14 +87,24 @@ namespace Puzzle.Services
             OnQuoteData?.Invoke(objData.Symbol, objData);
         }
 
-        /// <summary>Hands in a symbol's greeks: raised now, and again to each later subscription of the symbol.</summary>
+        /// <summary>Hands in a symbol's greeks of one type: raised now, and again to each later subscription of the symbol and type.</summary>
         public void PublishGreeksData(GreeksData objData)
         {
-            lock (m_mapGreeks) m_mapGreeks[objData.Symbol] = objData;
+            lock (m_mapGreeks)
+            {
+                if (!m_mapGreeks.TryGetValue(objData.Symbol, out Dictionary<string, GreeksData> mapType))
+                    m_mapGreeks[objData.Symbol] = mapType = new Dictionary<string, GreeksData>();
+                mapType[objData.GreeksType ?? ""] = objData;
+            }
             OnGreeksData?.Invoke(objData.Symbol, objData);
         }
 
-        public void PublishUserDefineData(UserDefineData objData) => OnUserDefineData?.Invoke(objData.Symbol, objData);
+        /// <summary>Hands in a symbol's user-define data: raised now, and again to each later subscription of the symbol.</summary>
+        public void PublishUserDefineData(UserDefineData objData)
+        {
+            lock (m_mapUserDefine) m_mapUserDefine[objData.Symbol] = objData;
+            OnUserDefineData?.Invoke(objData.Symbol, objData);
+        }
 
         public void ClearSubSecurity(string strSymbol) => OnSubSecurityClear?.Invoke(strSymbol);
 
@@ -109,40 +120,53 @@ namespace Puzzle.Services
             lock (m_mapMatchList) m_mapMatchList[strSymbol] = arrData;
         }
 
+        /// <summary>The symbol's latest handed-in quote, or null.</summary>
+        internal QuoteData GetQuoteData(string strSymbol)
+        {
+            lock (m_mapQuote) return m_mapQuote.TryGetValue(strSymbol, out QuoteData objData) ? objData : null;
+        }
+
         public void SubSymbol(string strSymbol)
         {
-            Record("SubSymbol", strSymbol);
-            QuoteData objData;
-            lock (m_mapQuote) m_mapQuote.TryGetValue(strSymbol, out objData);
+            QuoteData objData = GetQuoteData(strSymbol);
             if (objData != null)
                 OnQuoteData?.Invoke(strSymbol, objData);
         }
 
+        /// <summary>Replays the symbol's latest greeks of the type asked for; of every type for "".</summary>
         public void SubGreeks(string strSymbol, string strGreeksType)
         {
-            Record("SubGreeks", strSymbol);
-            GreeksData objData;
-            lock (m_mapGreeks) m_mapGreeks.TryGetValue(strSymbol, out objData);
-            if (objData != null)
+            List<GreeksData> arrData = new List<GreeksData>();
+            lock (m_mapGreeks)
+            {
+                if (m_mapGreeks.TryGetValue(strSymbol, out Dictionary<string, GreeksData> mapType))
+                    arrData.AddRange(mapType.Where(objItem => string.IsNullOrEmpty(strGreeksType) || objItem.Key == strGreeksType).Select(objItem => objItem.Value));
+            }
+            foreach (GreeksData objData in arrData)
                 OnGreeksData?.Invoke(strSymbol, objData);
         }
 
-        public void UnSubSymbol(string strSymbol) => Record("UnSubSymbol", strSymbol);
-        public void SubUserDefine(string strSymbol, string strParam) => Record("SubUserDefine", strSymbol);
-        public void UnSubUserDefine(string strSymbol, string strParam) => Record("UnSubUserDefine", strSymbol);
-        public void UnSubGreeks(string strSymbol, string strGreeksType) => Record("UnSubGreeks", strSymbol);
-        public void UnSubMatchList(string strSymbol, int iStartTime, int iEndTime) => Record("UnSubMatchList", strSymbol);
-        public void UnSubHistoryTick(string strSymbol, int iStartTime, int iEndTime, string strGreeksType) => Record("UnSubHistoryTick", strSymbol);
+        public void SubUserDefine(string strSymbol, string strParam)
+        {
+            UserDefineData objData;
+            lock (m_mapUserDefine) m_mapUserDefine.TryGetValue(strSymbol, out objData);
+            if (objData != null)
+                OnUserDefineData?.Invoke(strSymbol, objData);
+        }
+
+        public void UnSubSymbol(string strSymbol) { }
+        public void UnSubUserDefine(string strSymbol, string strParam) { }
+        public void UnSubGreeks(string strSymbol, string strGreeksType) { }
+        public void UnSubMatchList(string strSymbol, int iStartTime, int iEndTime) { }
+        public void UnSubHistoryTick(string strSymbol, int iStartTime, int iEndTime, string strGreeksType) { }
 
         public void SubMatchList(string strSymbol, int iStartTime, int iEndTime)
         {
-            Record("SubMatchList", strSymbol);
             OnMatchListData?.Invoke(strSymbol, iStartTime, iEndTime, Rows(m_mapMatchList, strSymbol).Count);
         }
 
         public void SubHistoryTick(string strSymbol, int iStartTime, int iEndTime, string strGreeksType)
         {
-            Record("SubHistoryTick", strSymbol);
             OnHistoryTickData?.Invoke(strSymbol, iStartTime, iEndTime, Rows(m_mapHistoryTick, strSymbol).Count);
         }
 
@@ -162,28 +186,68 @@ namespace Puzzle.Services
         {
             lock (mapData) return mapData.TryGetValue(strSymbol, out List<T> arrData) ? arrData : new List<T>();
         }
-
-        private void Record(string strCall, string strSymbol)
-        {
-            lock (Calls) Calls.Add(strCall + " " + strSymbol);
-        }
     }
 
-    /// <summary>Keeps the custom greek settings and the spreads it is sent.</summary>
+    /// <summary>
+    /// Keeps the spreads it is sent and, as the platform does, raises each spread symbol's quote
+    /// through the quote service, computed from its two legs' latest quotes with the spread's formula
+    /// ("A.Price-B.Price" or "A.Price/B.Price"). It computes no greeks: a custom greek setting is taken and dropped.
+    /// </summary>
     public class GreeksService : IGreeksService
     {
-        public List<string> CustomGreekSettings { get; } = new List<string>();
+        /// <summary>Prices are whole numbers of this many parts of one.</summary>
+        private const decimal m_dPriceScale = 10000000000;
+        private readonly QuoteService m_objQuoteService;
+        private readonly Dictionary<string, SpreadSetting> m_mapSpread = new Dictionary<string, SpreadSetting>();
 
-        public Dictionary<string, SpreadSetting> Spreads { get; } = new Dictionary<string, SpreadSetting>();
+        public GreeksService(QuoteService objQuoteService)
+        {
+            m_objQuoteService = objQuoteService;
+            m_objQuoteService.OnQuoteData += OnLegQuoteData;
+        }
 
         public void SetCustomGreekSetting(string strSetting)
         {
-            lock (CustomGreekSettings) CustomGreekSettings.Add(strSetting);
         }
 
         public void EditSpread(SpreadSetting objSetting)
         {
-            lock (Spreads) Spreads[objSetting.Symbol] = objSetting;
+            lock (m_mapSpread) m_mapSpread[objSetting.Symbol] = objSetting;
+            PublishSpread(objSetting);
+        }
+
+        private void OnLegQuoteData(string strSymbol, QuoteData objData)
+        {
+            List<SpreadSetting> arrSpread;
+            lock (m_mapSpread) arrSpread = m_mapSpread.Values.Where(objItem => objItem.SymbolA == strSymbol || objItem.SymbolB == strSymbol).ToList();
+            foreach (SpreadSetting objSetting in arrSpread)
+                PublishSpread(objSetting);
+        }
+
+        private void PublishSpread(SpreadSetting objSetting)
+        {
+            QuoteData objA = m_objQuoteService.GetQuoteData(objSetting.SymbolA);
+            QuoteData objB = m_objQuoteService.GetQuoteData(objSetting.SymbolB);
+            if (objA == null || objB == null)
+                return;
+            m_objQuoteService.PublishQuoteData(new QuoteData
+            {
+                Symbol = objSetting.Symbol,
+                TradingPrice = Calculate(objSetting.Formula, objA.TradingPrice, objB.TradingPrice),
+                ReferencePrice = Calculate(objSetting.Formula, objA.ReferencePrice, objB.ReferencePrice)
+            });
+        }
+
+        /// <summary>The formula on two leg prices; long.MinValue (no price) when a leg has none or the formula is unknown.</summary>
+        private static long Calculate(string strFormula, long lA, long lB)
+        {
+            if (lA == long.MinValue || lB == long.MinValue)
+                return long.MinValue;
+            if (strFormula == "A.Price-B.Price")
+                return lA - lB;
+            if (strFormula == "A.Price/B.Price" && lB != 0)
+                return (long)(lA / (decimal)lB * m_dPriceScale);
+            return long.MinValue;
         }
     }
 
@@ -244,15 +308,15 @@ namespace Puzzle.Services
         public string GetServerTime() => DateTime.Now.ToString("HH:mm:ss");
     }
 
-    /// <summary>The platform's tabbed window: counts search-mask requests and records added tabs.</summary>
+    /// <summary>The platform's tabbed window: a plain stand-in that shows no search mask and opens no tab.</summary>
     public class MdiWindow : IMdiWindow
     {
-        public int SearchMaskCount { get; private set; }
+        public void ShowSearchMask()
+        {
+        }
 
-        public List<object> Tabs { get; } = new List<object>();
-
-        public void ShowSearchMask() => SearchMaskCount++;
-
-        public void AddTab(object parameter, string header, bool bIsSelected) => Tabs.Add(parameter);
+        public void AddTab(object parameter, string header, bool bIsSelected)
+        {
+        }
     }
 }

@@ -1,5 +1,6 @@
 // Stand-in for SciChart's data series (SciChart.Charting.Model.DataSeries): series that really
-// keep their points, with the members VolCurveManager calls.
+// keep their points, with the members VolCurveManager calls. As in SciChart, a series may be
+// written off the UI thread: every change, and the surface's every read, locks on SyncRoot.
 using System.Collections;
 using System.Collections.Generic;
 
@@ -8,6 +9,9 @@ namespace SciChart.Charting.Model.DataSeries
     public interface IDataSeries
     {
         string SeriesName { get; set; }
+
+        /// <summary>The lock that every change and every read of the points takes.</summary>
+        object SyncRoot { get; }
 
         int Count { get; }
 
@@ -21,9 +25,17 @@ namespace SciChart.Charting.Model.DataSeries
         private readonly List<TX> m_arrX = new List<TX>();
         private readonly List<TY> m_arrY = new List<TY>();
 
+        /// <summary>Whether the x values were appended in order, so that an x is found by binary search.</summary>
+        private bool m_bIsSortedX = true;
+
         public string SeriesName { get; set; }
 
-        public int Count => m_arrX.Count;
+        public object SyncRoot { get; } = new object();
+
+        public int Count
+        {
+            get { lock (SyncRoot) return m_arrX.Count; }
+        }
 
         public IList<TX> XValues => m_arrX;
 
@@ -35,35 +47,75 @@ namespace SciChart.Charting.Model.DataSeries
 
         public void Append(TX x, TY y)
         {
-            m_arrX.Add(x);
-            m_arrY.Add(y);
+            lock (SyncRoot)
+            {
+                AppendX(x);
+                m_arrY.Add(y);
+            }
         }
 
         public void Append(IEnumerable<TX> arrX, IEnumerable<TY> arrY)
         {
-            m_arrX.AddRange(arrX);
-            m_arrY.AddRange(arrY);
+            lock (SyncRoot)
+            {
+                foreach (TX x in arrX)
+                {
+                    AppendX(x);
+                }
+                m_arrY.AddRange(arrY);
+            }
         }
 
         /// <summary>Sets the Y of the first point at this X; a missing X changes nothing.</summary>
         public void Update(TX x, TY y)
         {
-            int iIndex = m_arrX.IndexOf(x);
-            if (iIndex != -1)
+            lock (SyncRoot)
             {
-                m_arrY[iIndex] = y;
+                int iIndex;
+                if (m_bIsSortedX)
+                {
+                    iIndex = m_arrX.BinarySearch(x);
+                    while (iIndex > 0 && Comparer<TX>.Default.Compare(m_arrX[iIndex - 1], x) == 0)
+                    {
+                        iIndex--;
+                    }
+                }
+                else
+                {
+                    iIndex = m_arrX.IndexOf(x);
+                }
+                if (iIndex >= 0)
+                {
+                    m_arrY[iIndex] = y;
+                }
             }
         }
 
         public void Update(int iIndex, TY y)
         {
-            m_arrY[iIndex] = y;
+            lock (SyncRoot)
+            {
+                m_arrY[iIndex] = y;
+            }
         }
 
         public void Clear()
         {
-            m_arrX.Clear();
-            m_arrY.Clear();
+            lock (SyncRoot)
+            {
+                m_arrX.Clear();
+                m_arrY.Clear();
+                m_bIsSortedX = true;
+            }
+        }
+
+        private void AppendX(TX x)
+        {
+            if (m_arrX.Count > 0 && Comparer<TX>.Default.Compare(m_arrX[m_arrX.Count - 1], x) > 0)
+            {
+                m_bIsSortedX = false;
+            }
+            m_arrX.Add(x);
         }
     }
 }

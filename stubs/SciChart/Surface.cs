@@ -1,8 +1,8 @@
 // Stand-in for SciChart's surface, axes, renderable series and chart modifiers
 // (SciChart.Charting.Visuals.*, SciChart.Charting.ChartModifiers). SciChart is a renderer: this
 // surface draws nothing. It holds the bound series, maps data to its own size the way a zoomed-to-
-// extents chart would, answers hit tests from the series' own points, and hands mouse input to its
-// modifiers.
+// extents chart would, answers hit tests from the series' own points (reading each under its
+// SyncRoot), and hands mouse input to its modifiers, holding the mouse while the left button is down.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -104,9 +104,11 @@ namespace SciChart.Charting.Visuals
             objContext.DrawRectangle(Brushes.Transparent, null, new Rect(RenderSize));
         }
 
+        /// <summary>Takes the mouse until the button is released, so that a drag ends even outside the surface.</summary>
         protected override void OnMouseLeftButtonDown(MouseButtonEventArgs e)
         {
             base.OnMouseLeftButtonDown(e);
+            CaptureMouse();
             if (e.ClickCount == 2)
                 NotifyModifiers(e, 0, (objModifier, objArgs) => objModifier.OnModifierDoubleClick(objArgs));
             else
@@ -122,6 +124,7 @@ namespace SciChart.Charting.Visuals
         protected override void OnMouseLeftButtonUp(MouseButtonEventArgs e)
         {
             base.OnMouseLeftButtonUp(e);
+            ReleaseMouseCapture();
             NotifyModifiers(e, 0, (objModifier, objArgs) => objModifier.OnModifierMouseUp(objArgs));
         }
 
@@ -195,16 +198,23 @@ namespace SciChart.Charting.Visuals.Axes
         /// <summary>The visible series' values along this axis.</summary>
         protected IEnumerable<double> SeriesValues()
         {
+            List<double> arrValue = new List<double>();
             foreach (LineRenderableSeriesViewModel objSeries in (ParentSurface.SeriesSource ?? new object[0]).OfType<LineRenderableSeriesViewModel>())
             {
                 IDataSeries objData = objSeries.DataSeries;
-                for (int i = 0; objSeries.IsVisible && objData != null && i < objData.Count; i++)
+                if (!objSeries.IsVisible || objData == null)
+                    continue;
+                lock (objData.SyncRoot)
                 {
-                    double dValue = IsXAxis ? GetXValue(objData, i) : Convert.ToDouble(objData.YValues[i]);
-                    if (!double.IsNaN(dValue))
-                        yield return dValue;
+                    for (int i = 0; i < objData.Count; i++)
+                    {
+                        double dValue = IsXAxis ? GetXValue(objData, i) : Convert.ToDouble(objData.YValues[i]);
+                        if (!double.IsNaN(dValue))
+                            arrValue.Add(dValue);
+                    }
                 }
             }
+            return arrValue;
         }
     }
 
@@ -288,24 +298,29 @@ namespace SciChart.Charting.Visuals.RenderableSeries
             HitTestInfo objInfo = new HitTestInfo { DataSeriesIndex = -1 };
             IDataSeries objData = m_objViewModel.DataSeries;
             AxisBase objXAxis = m_objSurface.XAxis;
-            if (objData == null || objXAxis == null || objData.Count == 0)
+            if (objData == null || objXAxis == null)
                 return objInfo;
             double dX = objXAxis.GetDataValue(objPoint.X);
             double dFirst = double.MaxValue, dLast = double.MinValue, dBest = double.MaxValue;
-            for (int i = 0; i < objData.Count; i++)
+            lock (objData.SyncRoot)
             {
-                double dValue = objXAxis.GetXValue(objData, i);
-                dFirst = Math.Min(dFirst, dValue);
-                dLast = Math.Max(dLast, dValue);
-                if (Math.Abs(dValue - dX) < dBest)
+                if (objData.Count == 0)
+                    return objInfo;
+                for (int i = 0; i < objData.Count; i++)
                 {
-                    dBest = Math.Abs(dValue - dX);
-                    objInfo.DataSeriesIndex = i;
+                    double dValue = objXAxis.GetXValue(objData, i);
+                    dFirst = Math.Min(dFirst, dValue);
+                    dLast = Math.Max(dLast, dValue);
+                    if (Math.Abs(dValue - dX) < dBest)
+                    {
+                        dBest = Math.Abs(dValue - dX);
+                        objInfo.DataSeriesIndex = i;
+                    }
                 }
+                objInfo.IsVerticalHit = dFirst <= dX && dX <= dLast;
+                objInfo.XValue = (IComparable)objData.XValues[objInfo.DataSeriesIndex];
+                objInfo.YValue = (IComparable)objData.YValues[objInfo.DataSeriesIndex];
             }
-            objInfo.IsVerticalHit = dFirst <= dX && dX <= dLast;
-            objInfo.XValue = (IComparable)objData.XValues[objInfo.DataSeriesIndex];
-            objInfo.YValue = (IComparable)objData.YValues[objInfo.DataSeriesIndex];
             return objInfo;
         }
 

@@ -1,4 +1,4 @@
-// Stand-in for TCoreAPI.Util (TCore API): INI settings on a real file, price-change
+// Stand-in for TCoreAPI.Util (TCore API): INI settings on a real file (one call at a time), price-change
 // arithmetic, and instrument facts answered from the records the host part hands in.
 using System.Collections.Generic;
 using System.Globalization;
@@ -10,6 +10,9 @@ namespace TCoreAPI
     public static class Util
     {
         private static readonly Dictionary<string, InstrumentInfo> m_mapInstrument = new Dictionary<string, InstrumentInfo>();
+
+        /// <summary>One INI call at a time, so that a read never meets a write (the Windows INI calls do not throw).</summary>
+        private static readonly object m_objIniLock = new object();
 
         /// <summary>Hands an instrument record in (the host part's data).</summary>
         public static void AddInstrumentInfo(InstrumentInfo objInfo)
@@ -54,39 +57,45 @@ namespace TCoreAPI
 
         public static string ReadString(string strSection, string strKey, string strDefault, string strPath, string strEncoding, int iSize)
         {
-            if (!File.Exists(strPath))
+            lock (m_objIniLock)
             {
-                return strDefault;
+                if (!File.Exists(strPath))
+                {
+                    return strDefault;
+                }
+                List<string> arrLine = new List<string>(File.ReadAllLines(strPath, Encoding.GetEncoding(strEncoding)));
+                int iIndex = FindKey(arrLine, strSection, strKey, out _);
+                if (iIndex == -1)
+                {
+                    return strDefault;
+                }
+                string strValue = arrLine[iIndex].Substring(arrLine[iIndex].IndexOf('=') + 1).Trim();
+                return strValue.Length < iSize ? strValue : strValue.Substring(0, iSize - 1);
             }
-            List<string> arrLine = new List<string>(File.ReadAllLines(strPath, Encoding.GetEncoding(strEncoding)));
-            int iIndex = FindKey(arrLine, strSection, strKey, out _);
-            if (iIndex == -1)
-            {
-                return strDefault;
-            }
-            string strValue = arrLine[iIndex].Substring(arrLine[iIndex].IndexOf('=') + 1).Trim();
-            return strValue.Length < iSize ? strValue : strValue.Substring(0, iSize - 1);
         }
 
         public static void WriteString(string strSection, string strKey, string strValue, string strPath, string strEncoding)
         {
-            Encoding objEncoding = Encoding.GetEncoding(strEncoding);
-            List<string> arrLine = File.Exists(strPath) ? new List<string>(File.ReadAllLines(strPath, objEncoding)) : new List<string>();
-            int iIndex = FindKey(arrLine, strSection, strKey, out int iSectionEnd);
-            if (iIndex != -1)
+            lock (m_objIniLock)
             {
-                arrLine[iIndex] = strKey + "=" + strValue;
+                Encoding objEncoding = Encoding.GetEncoding(strEncoding);
+                List<string> arrLine = File.Exists(strPath) ? new List<string>(File.ReadAllLines(strPath, objEncoding)) : new List<string>();
+                int iIndex = FindKey(arrLine, strSection, strKey, out int iSectionEnd);
+                if (iIndex != -1)
+                {
+                    arrLine[iIndex] = strKey + "=" + strValue;
+                }
+                else if (iSectionEnd != -1)
+                {
+                    arrLine.Insert(iSectionEnd, strKey + "=" + strValue);
+                }
+                else
+                {
+                    arrLine.Add("[" + strSection + "]");
+                    arrLine.Add(strKey + "=" + strValue);
+                }
+                File.WriteAllLines(strPath, arrLine, objEncoding);
             }
-            else if (iSectionEnd != -1)
-            {
-                arrLine.Insert(iSectionEnd, strKey + "=" + strValue);
-            }
-            else
-            {
-                arrLine.Add("[" + strSection + "]");
-                arrLine.Add(strKey + "=" + strValue);
-            }
-            File.WriteAllLines(strPath, arrLine, objEncoding);
         }
 
         /// <summary>Line of the key in the section, or -1; iSectionEnd is where the section's lines end (-1 when there is no such section).</summary>

@@ -13,7 +13,8 @@ namespace VolCurveManager.Tests
             {
                 if (VolCurveManagerModule.m_objIGobalSetting == null)
                 {
-                    new VolCurveManagerModule(new EventPlatformFactory(), new SymbolInfoService(), new QuoteService(), new GreeksService(),
+                    QuoteService objQuoteService = new QuoteService();
+                    new VolCurveManagerModule(new EventPlatformFactory(), new SymbolInfoService(), objQuoteService, new GreeksService(objQuoteService),
                         new LanguageSupport(), new CommonLogs(), new GlobalSetting());
                 }
             }
