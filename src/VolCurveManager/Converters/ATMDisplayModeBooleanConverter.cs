@@ -15,7 +15,7 @@ namespace VolCurveManager.Converters
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            return (ATMDisplayMode)parameter;
+            return (bool)value ? (ATMDisplayMode)parameter : Binding.DoNothing;
         }
     }
 }

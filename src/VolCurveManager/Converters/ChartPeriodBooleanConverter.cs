@@ -13,7 +13,7 @@ namespace VolCurveManager.Converters
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            return int.Parse(parameter.ToString());
+            return (bool)value ? int.Parse(parameter.ToString()) : Binding.DoNothing;
         }
     }
 }
