@@ -1269,7 +1269,7 @@ namespace VolCurveManager.ViewModels
                     node_settlement.PIV25 = objData.YPIV25DString;
                     node_settlement.FCIV25 = objData.YFCIV25String;
                     node_settlement.FPIV25 = objData.YFPIV25String;
-                    node_settlement.Days = (objData.CalendarDays + 1).ToString();
+                    node_settlement.Days = objData.CalendarDays == int.MinValue ? "-" : (objData.CalendarDays + 1).ToString();
 
                     //if "Autofit pricing model" is not "CoxRoss"
                     if (TCoreAPI.Util.ReadString("VolCurveManager", "PricingModel_" + m_strVarietyNameCode + "_" + m_mapSymbolToMonth[strSymbol], 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
@@ -88,7 +89,7 @@ namespace VolCurveManager.ViewModels
         /// <summary>
         /// (key: 月份; value: 成交價)
         /// </summary>
-        private Dictionary<string, decimal> m_mapTradingPrice = new Dictionary<string, decimal>();
+        private ConcurrentDictionary<string, decimal> m_mapTradingPrice = new ConcurrentDictionary<string, decimal>();
         /// <summary>
         /// (key: 月份; value: F商品)
         /// </summary>
@@ -535,7 +536,7 @@ namespace VolCurveManager.ViewModels
                         string key = strData.Split('&')[0];
                         string[] strData2 = strData.Split('&')[1].Split(';');
 
-                        if (!m_mapRecordIVData.ContainsKey(key))
+                        if (!m_mapRecordIVData.ContainsKey(key) || null == m_mapRecordIVData[key])
                             m_mapRecordIVData[key] = new Dictionary<double, double>();
                         Dictionary<double, double> mapDict = m_mapRecordIVData[key];
                         m_mapSaveIVData[key] = mapDict;
@@ -623,7 +624,7 @@ namespace VolCurveManager.ViewModels
                     Dictionary<double, double> mapTargetIV;
 
                     #region 標的物隱波修正
-                    if (m_mapUnderlyingGPrice.ContainsKey(m_Underlying_G))
+                    if (m_mapUnderlyingGPrice.ContainsKey(m_Underlying_G) && m_mapUnderlyingGYIV.ContainsKey(m_Underlying_G))
                     {
                         double dUnderlying_G_price = m_mapUnderlyingGPrice[m_Underlying_G];
                         double dUnderlying_G_IV = m_mapUnderlyingGYIV[m_Underlying_G];
@@ -679,7 +680,7 @@ namespace VolCurveManager.ViewModels
                     Dictionary<double, double> mapTargetIV;
 
                     #region 標的物隱波修正
-                    if (m_mapUnderlyingGYPrice.ContainsKey(m_Underlying_G))
+                    if (m_mapUnderlyingGYPrice.ContainsKey(m_Underlying_G) && m_mapUnderlyingGYPIV.ContainsKey(m_Underlying_G))
                     {
                         double dUnderlying_G_price = m_mapUnderlyingGYPrice[m_Underlying_G];
                         double dUnderlying_G_IV = m_mapUnderlyingGYPIV[m_Underlying_G];
@@ -1066,14 +1067,22 @@ namespace VolCurveManager.ViewModels
                 TCoreSymbolInfo objSymbolInfo = GlobalFunction.ParseTCoreSymbol(m_mapUnderlying[strMonth]);
                 if ("S" == objSymbolInfo.Type)
                 {
-                    SpinWait.SpinUntil(() => { return m_mapTradingPrice.ContainsKey(objSymbolInfo.Variety); });
+                    if (!SpinWait.SpinUntil(() => { return m_mapTradingPrice.ContainsKey(objSymbolInfo.Variety); }, 5000))
+                    {
+                        WriteLog("no trading price of " + objSymbolInfo.Variety);
+                        return null;
+                    }
                     GetParIndex(m_mapCallSymbols[strMonth], m_mapTradingPrice[objSymbolInfo.Variety], ref iIndex, ref bIsMatchPrice);
 
                     WriteLog(string.Format("[{0}] -> {1}", objSymbolInfo.Variety, m_mapTradingPrice[objSymbolInfo.Variety]));
                 }
                 else
                 {
-                    SpinWait.SpinUntil(() => { return m_mapTradingPrice.ContainsKey(strMonth); });
+                    if (!SpinWait.SpinUntil(() => { return m_mapTradingPrice.ContainsKey(strMonth); }, 5000))
+                    {
+                        WriteLog("no trading price of " + strMonth);
+                        return null;
+                    }
                     GetParIndex(m_mapCallSymbols[strMonth], m_mapTradingPrice[strMonth], ref iIndex, ref bIsMatchPrice);
 
                     WriteLog(string.Format("[{0}] -> {1}", strMonth, m_mapTradingPrice[strMonth]));
@@ -1328,6 +1337,8 @@ namespace VolCurveManager.ViewModels
                         return;
                     }
                 }
+                iIndex = Math.Max(arrData.Count - 1, 0);
+                return;
             }
             catch (Exception ex)
             {
