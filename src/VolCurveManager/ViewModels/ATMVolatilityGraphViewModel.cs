@@ -496,10 +496,13 @@ namespace VolCurveManager.ViewModels
         private int GetMaxSeriesCount()
         {
             int iMax = 0;
-            foreach (LineRenderableSeriesViewModel series in ChartSeries)
+            lock (m_mapDataSeries)
             {
-                if (iMax < series.DataSeries.Count)
-                    iMax = series.DataSeries.Count;
+                foreach (LineRenderableSeriesViewModel series in ChartSeries)
+                {
+                    if (iMax < series.DataSeries.Count)
+                        iMax = series.DataSeries.Count;
+                }
             }
             return iMax;
         }
@@ -556,7 +559,8 @@ namespace VolCurveManager.ViewModels
                     {
                         iMin = m_objModel.VisibleRange.Min;
                         iMax = m_objModel.VisibleRange.Max;
-                        dFirstValue = arrProcess[iMin].Value;
+                        if (iMin < arrProcess.Count)
+                            dFirstValue = arrProcess[iMin].Value;
                     }
                     if (iMin < arrProcess.Count)
                     {
@@ -668,9 +672,12 @@ namespace VolCurveManager.ViewModels
                 m_bIsWidgetClose = bIsWidgetClose;
                 UnsubAllHistoryTick();
                 UnsubAllGreeks();
-                m_mapSourceData.Clear();
-                m_mapProcessedData.Clear();
-                m_mapDataSeries.Clear();
+                lock (m_mapDataSeries)
+                {
+                    m_mapSourceData.Clear();
+                    m_mapProcessedData.Clear();
+                    m_mapDataSeries.Clear();
+                }
                 m_arrRestoreComplete.Clear();
                 lock (m_mapReplenishInfo)
                     m_mapReplenishInfo.Clear();
@@ -697,12 +704,16 @@ namespace VolCurveManager.ViewModels
                 m_objLastMaxTime = null;
                 IsLoading = true;
                 lock (m_objModel.VisibleRange)
-                    m_objModel.VisibleRange = new IndexRange(0, m_iMinVisibleRange);
+                {
+                    m_objModel.VisibleRange.Min = 0;
+                    m_objModel.VisibleRange.Max = m_iMinVisibleRange;
+                }
                 Application.Current.Dispatcher.Invoke(new Action(() =>
                 {
                     try
                     {
-                        ChartSeries.Clear();
+                        lock (m_mapDataSeries)
+                            ChartSeries.Clear();
                         SelectorItem.Clear();
                         Annotations.Clear();
                     }
@@ -772,16 +783,19 @@ namespace VolCurveManager.ViewModels
                             ChartLineControlViewModel objItemViewModel = new ChartLineControlViewModel();
                             AxisMarkerAnnotationViewModel objAnnotation = new AxisMarkerAnnotationViewModel();
                             string strUnderlyingF = m_mapUnderlyingF[arrMonth[i]];
-                            if (!m_mapDataSeries.ContainsKey(strUnderlyingF))
-                                m_mapDataSeries[strUnderlyingF] = new XyDataSeries<DateTime, double>();
-                            objXyData = m_mapDataSeries[strUnderlyingF];
-                            if (!m_mapSourceData.ContainsKey(strUnderlyingF))
-                                m_mapSourceData[strUnderlyingF] = new SortedDictionary<DateTime, double>();
-                            if (!m_mapProcessedData.ContainsKey(strUnderlyingF))
-                                m_mapProcessedData[strUnderlyingF] = new SortedDictionary<DateTime, double>();
-                            objSeries.DataSeries = objXyData;
-                            objXyData.SeriesName = arrMonth[i];
-                            ChartSeries.Add(objSeries);
+                            lock (m_mapDataSeries)
+                            {
+                                if (!m_mapDataSeries.ContainsKey(strUnderlyingF))
+                                    m_mapDataSeries[strUnderlyingF] = new XyDataSeries<DateTime, double>();
+                                objXyData = m_mapDataSeries[strUnderlyingF];
+                                if (!m_mapSourceData.ContainsKey(strUnderlyingF))
+                                    m_mapSourceData[strUnderlyingF] = new SortedDictionary<DateTime, double>();
+                                if (!m_mapProcessedData.ContainsKey(strUnderlyingF))
+                                    m_mapProcessedData[strUnderlyingF] = new SortedDictionary<DateTime, double>();
+                                objSeries.DataSeries = objXyData;
+                                objXyData.SeriesName = arrMonth[i];
+                                ChartSeries.Add(objSeries);
+                            }
                             m_mapAnnotations[arrMonth[i]] = objAnnotation;
                             Annotations.Add(objAnnotation);
                             m_arrDisplaySymbol.Add(strUnderlyingF);
@@ -1117,12 +1131,14 @@ namespace VolCurveManager.ViewModels
 
         private void ProcessGreeksData()
         {
-            try
+            while (true)
             {
-                while (true)
+                try
                 {
                     int iPreMaxCount = 0;
-                    SpinWait.SpinUntil(() => (m_arrGreeksData.Count != 0));
+                    SpinWait.SpinUntil(() => (m_arrGreeksData.Count != 0 || m_bIsWidgetClose));
+                    if (m_bIsWidgetClose)
+                        break;
                     GreeksData objData;
                     lock (m_arrGreeksData)
                         objData = m_arrGreeksData.Dequeue();
@@ -1197,10 +1213,10 @@ namespace VolCurveManager.ViewModels
                         }
                     }
                 }
-            }
-            catch (Exception ex)
-            {
-                WriteLog($"ProcessGreeksData() {ex}", true, nameof(ProcessGreeksData));
+                catch (Exception ex)
+                {
+                    WriteLog($"ProcessGreeksData() {ex}", true, nameof(ProcessGreeksData));
+                }
             }
         }
 
@@ -1213,12 +1229,12 @@ namespace VolCurveManager.ViewModels
                 int iNow = daTime.Hour * 10000 + daTime.Minute * 100 + daTime.Second;
                 if (iStart < iEnd)
                 {
-                    if (iStart < iNow && iNow < iEnd)
+                    if (iStart < iNow && iNow <= iEnd)
                         return true;
                 }
                 else
                 {
-                    if (iStart < iNow || iNow < iEnd)
+                    if (iStart < iNow || iNow <= iEnd)
                         return true;
                 }
             }

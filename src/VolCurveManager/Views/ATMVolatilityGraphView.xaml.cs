@@ -74,7 +74,7 @@ namespace VolCurveManager.Views
             int iMin = (int)objRange.Min;
             int iMax = (int)objRange.Max;
             int iStep = Math.Max(1, (iMax - iMin) / 10);
-            iMin = enumDirection == ChartDirection.ZoomIn ? iMin + iStep : Math.Max(0, iMin - iStep);
+            iMin = enumDirection == ChartDirection.ZoomIn ? Math.Min(iMin + iStep, iMax - 1) : Math.Max(0, iMin - iStep);
             m_objViewModel.VisibleRange = RangeFactory.NewRange(typeof(IndexRange), iMin, iMax);
             return true;
         }
