@@ -653,7 +653,7 @@ namespace VolCurveManager.ViewModels
         {
             int iOldSec = objTime.Second;
             if (ChartPeriod != 1)
-                iOldSec = (int)Math.Ceiling((decimal)objTime.Second / (decimal)ChartPeriod) * ChartPeriod;
+                iOldSec = (int)Math.Ceiling((decimal)objTime.Second / ChartPeriod) * ChartPeriod;
             int iSecDifference = iOldSec - objTime.Second;
             DateTime objNewTime = objTime.AddSeconds(iSecDifference);
             if (CanDraw(objNewTime))

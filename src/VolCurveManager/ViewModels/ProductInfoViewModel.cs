@@ -123,7 +123,7 @@ namespace VolCurveManager.ViewModels
         //do after calling web service
         public void Initial(ClassTypeInfo objInfo, int iUniKey)
         {
-            m_strVarietyNameCode = ((ClassificationsGroupInfo)objInfo).Code;
+            m_strVarietyNameCode = objInfo.Code;
             m_iUniKey = iUniKey;
             WriteLog("", false, "Initial");
             InitialTickSize(objInfo);
@@ -1454,7 +1454,7 @@ namespace VolCurveManager.ViewModels
                     string strValue;
                     if (objData.TradingPrice != long.MinValue)
                     {
-                        strValue = GlobalFunction.ConvertValueByTickSize((decimal)(objData.TradingPrice) / GlobalDefine.TCORE_PRICE, m_dTickSize);
+                        strValue = GlobalFunction.ConvertValueByTickSize(objData.TradingPrice / GlobalDefine.TCORE_PRICE, m_dTickSize);
                     }
                     else
                     {
@@ -1464,7 +1464,7 @@ namespace VolCurveManager.ViewModels
                     
                     if (objData.ReferencePrice != long.MinValue)
                     {
-                        strValue = GlobalFunction.ConvertValueByTickSize((decimal)(objData.ReferencePrice) / GlobalDefine.TCORE_PRICE, m_dTickSize);
+                        strValue = GlobalFunction.ConvertValueByTickSize(objData.ReferencePrice / GlobalDefine.TCORE_PRICE, m_dTickSize);
                     }
                     else
                     {

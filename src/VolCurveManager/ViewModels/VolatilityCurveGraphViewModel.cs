@@ -294,7 +294,7 @@ namespace VolCurveManager.ViewModels
         public void Initial(ClassTypeInfo objInfo, VolatilityCurveGraphView objView, int iUniKey)
         {
             m_objView = objView;
-            m_strVarietyNameCode = (objInfo as ClassificationsGroupInfo).Code;
+            m_strVarietyNameCode = objInfo.Code;
             m_iUniKey = iUniKey;
             WriteLog();
 
@@ -631,7 +631,7 @@ namespace VolCurveManager.ViewModels
 
                         m_Underlying_G_price = dUnderlying_G_price;
 
-                        var keysWithMatchingValues = mapSourceIV.Keys.Cast<double>().ToList();
+                        var keysWithMatchingValues = mapSourceIV.Keys.ToList();
 
                         foreach (var key in keysWithMatchingValues)
                         {
@@ -687,7 +687,7 @@ namespace VolCurveManager.ViewModels
 
                         m_Underlying_G_price = dUnderlying_G_price;
 
-                        var keysWithMatchingValues = mapSourceIV.Keys.Cast<double>().ToList();
+                        var keysWithMatchingValues = mapSourceIV.Keys.ToList();
 
                         foreach (var key in keysWithMatchingValues)
                         {

@@ -48,7 +48,7 @@ namespace VolCurveManager.Views
 
         public void Initial(ClassTypeInfo objInfo, int iUniKey)
         {
-            m_strVarietyNameCode = ((ClassificationsGroupInfo)objInfo).Code;
+            m_strVarietyNameCode = objInfo.Code;
             m_iUniKey = iUniKey;
             m_objViewModel.Initial(objInfo, iUniKey);
 

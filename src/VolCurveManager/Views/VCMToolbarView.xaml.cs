@@ -33,7 +33,7 @@ namespace VolCurveManager.Views
 
         public void Initial(ClassTypeInfo objInfo, int iUniKey)
         {
-            m_strVarietyNameCode = ((ClassificationsGroupInfo)objInfo).Code;
+            m_strVarietyNameCode = objInfo.Code;
             m_iUniKey = iUniKey;
             WriteLog();
             m_objViewModel.InitialMonth(objInfo, iUniKey);            

@@ -58,7 +58,7 @@ namespace VolCurveManager.Views
         public void Initial(ClassTypeInfo objInfo,int iUniKey)
         {
 
-            m_strVarietyNameCode = ((ClassificationsGroupInfo)objInfo).Code;
+            m_strVarietyNameCode = objInfo.Code;
             m_iUniKey = iUniKey;
             simpleDataPointEditModifier.m_objView = this;
             simpleDataPointEditModifier.m_objViewModel = m_objViewModel;
