@@ -1741,7 +1741,7 @@ namespace VolCurveManager.ViewModels
                     #region Do Subscribe
                     if (objData.Symbol == m_Underlying_G)
                     {
-                        dPreIV = Math.Round(objData.PreImpVol / 1e+10 * 100, 2);
+                        dPreIV = Math.Round(objData.PreImpVol / (double)GlobalDefine.TCORE_PRICE * 100, 2);
                         m_mapUnderlyingGYIV[objData.Symbol] = dImpVol;
                         m_mapUnderlyingGYPIV[objData.Symbol] = dPreIV;
                     }
