@@ -941,11 +941,11 @@ namespace VolCurveManager.ViewModels
             {
                 lock (m_arrSubHistoryQuote)
                 {
-                    for (int i = 0; i < m_arrSubHistoryQuote.Count; i--, i++)
+                    for (int i = 0; i < m_arrSubHistoryQuote.Count; i++)
                     {
                         m_objQuoteService.UnSubHistoryTick(m_arrSubHistoryQuote[i], 0, 0, "Volatility");
                         WriteLog($"UnsubAllHistoryTick() {m_arrSubHistoryQuote[i]}", false, nameof(UnsubAllHistoryTick));
-                        m_arrSubHistoryQuote.RemoveAt(i);
+                        m_arrSubHistoryQuote.RemoveAt(i--);
                     }
                 }
             }
