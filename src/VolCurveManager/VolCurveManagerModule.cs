@@ -17,7 +17,7 @@ namespace VolCurveManager
         public static IEventPlatformFactory m_objEventPlatformFactory = null;
         public static ILanguageSupport m_objLanguageSupport = null;
         public static ICommonLogs m_objCommonLogs = null;
-        public static IGlobalSetting m_objIGobalSetting = null;
+        public static IGlobalSetting m_objGlobalSetting = null;
         public static bool m_bIsDebugMode = false;
         #endregion
 
@@ -31,7 +31,7 @@ namespace VolCurveManager
             m_objGreekServices = objGreekServices;
             m_objLanguageSupport = objLanguageSupport;
             m_objCommonLogs = objCommonLogs;
-            m_objIGobalSetting = objGlobalSetting;
+            m_objGlobalSetting = objGlobalSetting;
         }
         #endregion
 

@@ -11,7 +11,7 @@ namespace VolCurveManager.Tests
         {
             lock (m_objLock)
             {
-                if (VolCurveManagerModule.m_objIGobalSetting == null)
+                if (VolCurveManagerModule.m_objGlobalSetting == null)
                 {
                     QuoteService objQuoteService = new QuoteService();
                     new VolCurveManagerModule(new EventPlatformFactory(), new SymbolInfoService(), objQuoteService, new GreeksService(objQuoteService),

@@ -199,9 +199,9 @@ namespace VolCurveManager.Utilities
         private static void CopyPropertyData(object objDestination, object objSource, string strPropertyName)
         {
             var destinationType = objDestination.GetType();
-            var sourceTypr = objSource.GetType();
+            var sourceType = objSource.GetType();
             var destinationInfo = destinationType.GetProperty(strPropertyName);
-            var sourceInfo = sourceTypr.GetProperty(strPropertyName);
+            var sourceInfo = sourceType.GetProperty(strPropertyName);
 
             if (destinationInfo != null && sourceInfo != null)
             {
@@ -235,12 +235,12 @@ namespace VolCurveManager.Utilities
 
         public static string ConvertValueByTickSize(decimal dValue, decimal dTickSize)
         {
-            var tickSizeBitCound = dTickSize.ToString().Split('.');
+            var tickSizeParts = dTickSize.ToString().Split('.');
             var decimalPoint = 0;
 
-            if (tickSizeBitCound.Length > 1)
+            if (tickSizeParts.Length > 1)
             {
-                decimalPoint = tickSizeBitCound[1].Length;
+                decimalPoint = tickSizeParts[1].Length;
             }
 
             return dValue.ToString(string.Format("f{0}", decimalPoint));
@@ -264,8 +264,8 @@ namespace VolCurveManager.Utilities
 
         public static DateTime GetTimeNow()
         {
-            var strDate = VolCurveManagerModule.m_objIGobalSetting.GetServerDate();
-            var strTime = VolCurveManagerModule.m_objIGobalSetting.GetServerTime();
+            var strDate = VolCurveManagerModule.m_objGlobalSetting.GetServerDate();
+            var strTime = VolCurveManagerModule.m_objGlobalSetting.GetServerTime();
             return DateTime.Parse(strDate.Substring(0, 4) + "/" + strDate.Substring(4, 2) + "/" + strDate.Substring(6, 2) + " " + strTime);
         }
 

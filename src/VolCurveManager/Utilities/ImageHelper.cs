@@ -5,7 +5,7 @@ namespace VolCurveManager.Utilities
 {
     static class ImageHelper
     {
-        public static BitmapImage GetImageSouce(string strImagePath)
+        public static BitmapImage GetImageSource(string strImagePath)
         {
             var imgSource = new BitmapImage();
 

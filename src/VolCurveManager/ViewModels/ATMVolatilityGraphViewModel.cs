@@ -56,7 +56,7 @@ namespace VolCurveManager.ViewModels
         private Dictionary<string, SortedDictionary<DateTime, double>> m_mapProcessedData = new Dictionary<string, SortedDictionary<DateTime, double>>();
         private IEventPlatform m_objProductInfoSelectionChangedEventPlatform = null;
         private IEventPlatform m_objATMChartClickEventPlatform = null;
-        private IEventPlatform m_objATmMouseCardInfoEventPlatform = null;
+        private IEventPlatform m_objATMMouseCardInfoEventPlatform = null;
         private IEventPlatform m_objATMLineStyleChangedEventPlatform = null;
         private IEventPlatform m_objVolatilityCurveGraphLineStyleChangedEventPlatform = null;
         private int m_iUniKey = 0;
@@ -264,7 +264,7 @@ namespace VolCurveManager.ViewModels
                 m_objVolatilityCurveGraphLineStyleChangedEventPlatform = VolCurveManagerModule.m_objEventPlatformFactory.FetchEventPlatform($"VolCurveManager.VolatilityCurveGraphLineStyleChanged-{m_strVarietyNameCode}-{m_iUniKey}");
                 m_objVolatilityCurveGraphLineStyleChangedEventPlatform.Subscribe(OnVolatilityCurveGraphLineStyleChanged);
                 m_objATMLineStyleChangedEventPlatform = VolCurveManagerModule.m_objEventPlatformFactory.FetchEventPlatform($"VolCurveManager.ATMLineStyleChanged-{m_strVarietyNameCode}-{m_iUniKey}");
-                m_objATmMouseCardInfoEventPlatform = VolCurveManagerModule.m_objEventPlatformFactory.FetchEventPlatform($"VolCurveManager.ATMCardMouseInfoClick-{m_strVarietyNameCode}-{m_iUniKey}");
+                m_objATMMouseCardInfoEventPlatform = VolCurveManagerModule.m_objEventPlatformFactory.FetchEventPlatform($"VolCurveManager.ATMCardMouseInfoClick-{m_strVarietyNameCode}-{m_iUniKey}");
                 m_objATMChartClickEventPlatform = VolCurveManagerModule.m_objEventPlatformFactory.FetchEventPlatform($"VolCurveManager.ATMVolatilityGraphChartClick-{m_strVarietyNameCode}-{m_iUniKey}");
             }
             catch (Exception ex)
@@ -739,15 +739,15 @@ namespace VolCurveManager.ViewModels
                     foreach (var item in m_mapDataSeries)
                     {
                         List<KeyValuePair<DateTime, double>> arrSourceData = m_mapSourceData[item.Key].ToList();
-                        SortedDictionary<DateTime, double> objProceesedData = m_mapProcessedData[item.Key];
-                        objProceesedData.Clear();
+                        SortedDictionary<DateTime, double> objProcessedData = m_mapProcessedData[item.Key];
+                        objProcessedData.Clear();
                         item.Value.Clear();
                         for (int i = 0; i < arrSourceData.Count; i++)
                         {
                             DateTime objNewTime = AdjustPeriodTime(arrSourceData[i].Key);
-                            if (!objProceesedData.ContainsKey(objNewTime))
+                            if (!objProcessedData.ContainsKey(objNewTime))
                                 item.Value.Append(objNewTime, double.NaN);
-                            objProceesedData[objNewTime] = arrSourceData[i].Value;
+                            objProcessedData[objNewTime] = arrSourceData[i].Value;
                         }
                     }
                 }
@@ -1377,7 +1377,7 @@ namespace VolCurveManager.ViewModels
 
         private void OnMouseInfoClick()
         {
-            m_objATmMouseCardInfoEventPlatform.Publish();
+            m_objATMMouseCardInfoEventPlatform.Publish();
         }
 
         private void OnPercentageModeChanged()

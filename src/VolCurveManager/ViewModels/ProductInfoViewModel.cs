@@ -169,19 +169,19 @@ namespace VolCurveManager.ViewModels
                 {
                     string strFUnderlying = TCoreAPI.Util.GetUnderlying_F(symbol.Symbol);
                     string strUnderlying = TCoreAPI.Util.GetUnderlying(symbol.Symbol);
-                    decimal dTicke_F;
+                    decimal dTick_F;
                     decimal dTick;
-                    decimal.TryParse(TCoreAPI.Util.GetInstrumentInfo(strFUnderlying).TickSize, out dTicke_F);
+                    decimal.TryParse(TCoreAPI.Util.GetInstrumentInfo(strFUnderlying).TickSize, out dTick_F);
                     decimal.TryParse(TCoreAPI.Util.GetInstrumentInfo(strUnderlying).TickSize, out dTick);
-                    if (dTicke_F > dTick)
+                    if (dTick_F > dTick)
                     {
                         m_dTickSize = dTick;
                     }
                     else
                     {
-                        m_dTickSize = dTicke_F;
+                        m_dTickSize = dTick_F;
                     }
-                    WriteLog($"Symbol:{symbol.Symbol}, TickSize:{dTick}, F_TickSize:{dTicke_F}", false, "InitialTickSize");
+                    WriteLog($"Symbol:{symbol.Symbol}, TickSize:{dTick}, F_TickSize:{dTick_F}", false, "InitialTickSize");
                     break;
                 }
             }

@@ -125,7 +125,7 @@ namespace VolCurveManager.Views
         {
             try
             {
-                ObservableCollection<DataGridColumn> arrDataGirdColumn = dataGrid.Columns;
+                ObservableCollection<DataGridColumn> arrDataGridColumn = dataGrid.Columns;
                 string strColumnVisibility = Util.ReadString("VolCurveManager", "ColumnVisibility", ""
                 , GlobalDefine.USER_SETTING_PATH, "utf-8", 1024);
                 if (strColumnVisibility != "")
@@ -136,10 +136,10 @@ namespace VolCurveManager.Views
                     {
                         for (int i = 0; i < arrColumnVisibility.Count; i++)
                         {
-                            if (arrDataGirdColumn.Count > i)
+                            if (arrDataGridColumn.Count > i)
                             {
 
-                                arrDataGirdColumn[i].Visibility = arrColumnVisibility[i] == "True" ? Visibility.Visible : Visibility.Collapsed;
+                                arrDataGridColumn[i].Visibility = arrColumnVisibility[i] == "True" ? Visibility.Visible : Visibility.Collapsed;
                                 m_objViewModel.ColumnVisibility[i] = bool.Parse(arrColumnVisibility[i]);
                             }
                         }
@@ -160,7 +160,7 @@ namespace VolCurveManager.Views
             {
                 try
                 {
-                    ObservableCollection<DataGridColumn> arrDataGirdColumn = dataGrid.Columns;
+                    ObservableCollection<DataGridColumn> arrDataGridColumn = dataGrid.Columns;
                     string strColumnDisplayIndex = Util.ReadString("VolCurveManager", "ColumnDisplayIndex", ""
                    , GlobalDefine.USER_SETTING_PATH, "utf-8", 1024);
 

@@ -152,14 +152,14 @@ namespace VolCurveManager.Views
                     Dictionary<string, string> oSetting = Utility.DeserializableFromJson<Dictionary<string, string>>(setting);
                     if (oSetting != null)
                     {
-                        ClassTypeInfo classTpyInfo = m_objSymbolInfoService.GetClassTypeInfo(
+                        ClassTypeInfo classTypeInfo = m_objSymbolInfoService.GetClassTypeInfo(
                             GlobalFunction.GetSafeMapData(oSetting, "Exchange", ""),
                             GlobalFunction.GetSafeMapData(oSetting, "VarietyNameCode", ""),
                             Puzzle.Predefine.Domains.Services.Quote.SymbolType.OPTION.ToString());
 
                         DataObject dataObject = new DataObject();
 
-                        if(classTpyInfo == null)
+                        if(classTypeInfo == null)
                         {
                             WriteLog("ClassTypeInfo is null");
                             mdiWindow.ShowSearchMask();
@@ -167,7 +167,7 @@ namespace VolCurveManager.Views
                         }
                         
 
-                        Initial(classTpyInfo);
+                        Initial(classTypeInfo);
 
                         dataObject.SetData("SelectMonth", GlobalFunction.GetSafeMapData(oSetting, "ProductExpiration-SelectMonth", ""));
                         dataObject.SetData("Data", GlobalFunction.GetSafeMapData(oSetting, "ProductExpiration-Data", ""));
