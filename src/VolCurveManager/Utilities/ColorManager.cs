@@ -131,8 +131,8 @@ namespace VolCurveManager.Utilities
 
         public Color CalculateForegroundColor(Color background)
         {
-            int sum = (background.R + background.G + background.B) / 3;
-            return sum > 127 ? Colors.Black : Colors.White;
+            int iAverage = (background.R + background.G + background.B) / 3;
+            return iAverage > 127 ? Colors.Black : Colors.White;
         }
     }
 }

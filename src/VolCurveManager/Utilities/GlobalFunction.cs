@@ -211,26 +211,26 @@ namespace VolCurveManager.Utilities
 
         public static string LegendTypeToString(Legend enumType)
         {
-            object strLegendType = null;
+            object objLegendType = null;
             switch (enumType)
             {
                 case Legend.Settle:
-                    strLegendType = GlobalFunction.GetResource("VolCurveManager.Settle");
+                    objLegendType = GlobalFunction.GetResource("VolCurveManager.Settle");
                     break;
                 case Legend.Historical:
-                    strLegendType =  GlobalFunction.GetResource("VolCurveManager.Historical");
+                    objLegendType =  GlobalFunction.GetResource("VolCurveManager.Historical");
                     break;
                 case Legend.User:
-                    strLegendType = GlobalFunction.GetResource("VolCurveManager.User");
+                    objLegendType = GlobalFunction.GetResource("VolCurveManager.User");
                     break;
                 default:
                     break;
             }
-            if (strLegendType == null)
+            if (objLegendType == null)
             {
                 return enumType.ToString();
             }
-            return strLegendType as string;
+            return objLegendType as string;
         }
 
         public static string ConvertValueByTickSize(decimal dValue, decimal dTickSize)
@@ -269,6 +269,6 @@ namespace VolCurveManager.Utilities
             return DateTime.Parse(strDate.Substring(0, 4) + "/" + strDate.Substring(4, 2) + "/" + strDate.Substring(6, 2) + " " + strTime);
         }
 
-        private static Dictionary<string, bool> m_bIsHoliday { get; set; } = new Dictionary<string, bool>();
+        private static Dictionary<string, bool> m_mapIsHoliday { get; set; } = new Dictionary<string, bool>();
     }
 }

@@ -408,13 +408,13 @@ namespace VolCurveManager.ViewModels
             try
             {
                 string strPreMonth = "";
-                foreach (SettlementSymbolInfo objManualInfo in objInfo.SymbolInfoHashSet)
+                foreach (SettlementSymbolInfo objSymbolInfo in objInfo.SymbolInfoHashSet)
                 {
-                    string strMonth = GlobalFunction.ConvertMonthToDisplay(objManualInfo.Month);
+                    string strMonth = GlobalFunction.ConvertMonthToDisplay(objSymbolInfo.Month);
                     if (strPreMonth != strMonth)
                     {
                         strPreMonth = strMonth;
-                        m_mapUnderlyingF[strPreMonth] = TCoreAPI.Util.GetUnderlying_F(objManualInfo.Symbol);
+                        m_mapUnderlyingF[strPreMonth] = TCoreAPI.Util.GetUnderlying_F(objSymbolInfo.Symbol);
                         WriteLog($"InitialMonthSymbol() set {strPreMonth} -> {m_mapUnderlyingF[strPreMonth]}", false, nameof(InitialMonthSymbol));
                     }
                 }
@@ -1042,13 +1042,13 @@ namespace VolCurveManager.ViewModels
                                 dIV = Double.Parse(objData.VolatilityString);
                             if (objData.PreImpVolString != "-")
                                 dPreIV = Double.Parse(objData.PreImpVolString);
-                            ReplenishInfo arrMapValue;
+                            ReplenishInfo objReplenishInfo;
                             lock (m_mapReplenishInfo)
                             {
                                 if (m_mapReplenishInfo.ContainsKey(strSymbol))
-                                    arrMapValue = m_mapReplenishInfo[strSymbol];
+                                    objReplenishInfo = m_mapReplenishInfo[strSymbol];
                                 else
-                                    m_mapReplenishInfo[strSymbol] = arrMapValue = new ReplenishInfo();
+                                    m_mapReplenishInfo[strSymbol] = objReplenishInfo = new ReplenishInfo();
                             }
                             if (i == 0)
                                 ReplenishTime(strSymbol, objLastTime, objTime, dPreIV);
@@ -1056,8 +1056,8 @@ namespace VolCurveManager.ViewModels
                                 ReplenishTime(strSymbol, objLastTime, objTime, dIV);
                             DrawLine(strSymbol, objTime, dIV);
                             objLastTime = objTime;
-                            arrMapValue.LastTime = objTime;
-                            arrMapValue.LastIV = dIV;
+                            objReplenishInfo.LastTime = objTime;
+                            objReplenishInfo.LastIV = dIV;
                         }
                         else
                             WriteLog($"OnHistoryTickData() is null. symbol:{strSymbol}, {i}", false, nameof(OnHistoryTickData));
@@ -1171,20 +1171,20 @@ namespace VolCurveManager.ViewModels
                             }
                         }
                         iPreMaxCount = GetMaxSeriesCount();
-                        ReplenishInfo arrMapValue;
+                        ReplenishInfo objReplenishInfo;
                         lock (m_mapReplenishInfo)
                         {
                             if (m_mapReplenishInfo.ContainsKey(strSymbol))
                             {
                                 ReplenishTime(strSymbol, m_mapReplenishInfo[strSymbol].LastTime, objTime, m_mapReplenishInfo[strSymbol].LastIV);
-                                arrMapValue = m_mapReplenishInfo[strSymbol];
+                                objReplenishInfo = m_mapReplenishInfo[strSymbol];
                             }
                             else
-                                m_mapReplenishInfo[strSymbol] = arrMapValue = new ReplenishInfo();
+                                m_mapReplenishInfo[strSymbol] = objReplenishInfo = new ReplenishInfo();
                         }
                         DrawLine(strSymbol, objTime, dIV);
-                        arrMapValue.LastIV = dIV;
-                        arrMapValue.LastTime = objTime;
+                        objReplenishInfo.LastIV = dIV;
+                        objReplenishInfo.LastTime = objTime;
                         var iMaxCount = GetMaxSeriesCount();
                         var iDiffCount = iMaxCount - iPreMaxCount;
                         if (m_objModel.VisibleRange.Min < iMaxCount && iMaxCount < m_objModel.VisibleRange.Max + 5)

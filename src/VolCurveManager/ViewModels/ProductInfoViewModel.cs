@@ -1203,10 +1203,10 @@ namespace VolCurveManager.ViewModels
                     ProductDataViewModel node_settlement = objAutofit.GetChild(FitType.Settlement);
                     ProductDataViewModel node_user = objAutofit.GetChild(FitType.User);
 
-                    string strTradingPriceChanged;
+                    string strValueChanged;
                     ChangedType enumChangedType;
                     ProcessChanged(objData.Symbol, objData.VolatilityString, m_mapLastVolatilityValue, m_mapLastVolatilityChangedType,
-                                    out strTradingPriceChanged, out enumChangedType);
+                                    out strValueChanged, out enumChangedType);
 
                     //time info
                     if (objData.TDate == long.MinValue)
@@ -1249,9 +1249,9 @@ namespace VolCurveManager.ViewModels
                     objAutofit.IVChanged = objData.VolatilityChangeString;
                     objAutofit.StraddleChanged = objData.StraddleDollarChangeString;
                     objAutofit.StraddlePercentageChanged = objData.StraddleChangePercentString;
-                    if (strTradingPriceChanged != "")
+                    if (strValueChanged != "")
                     {
-                        objAutofit.IVValueChanged = strTradingPriceChanged;
+                        objAutofit.IVValueChanged = strValueChanged;
                     }
 
                     //settlement tab
@@ -1480,16 +1480,16 @@ namespace VolCurveManager.ViewModels
         }
 
         private void ProcessChanged(string strKey, string strValue, Dictionary<string, string> mapLastValue, Dictionary<string, ChangedType> mapLastChangedType,
-                                    out string strTradingPriceChanged, out ChangedType enumChangedType)
+                                    out string strValueChanged, out ChangedType enumChangedType)
         {
             enumChangedType = ChangedType.Par;
-            strTradingPriceChanged = "";
+            strValueChanged = "";
             if (strValue != "-")
             {
                 int iChangedColor = -1;
                 if (mapLastValue.ContainsKey(strKey))
                 {
-                    TCoreAPI.Util.GetPriceChangeStringAndColor(mapLastValue[strKey], strValue, ref strTradingPriceChanged, ref iChangedColor);
+                    TCoreAPI.Util.GetPriceChangeStringAndColor(mapLastValue[strKey], strValue, ref strValueChanged, ref iChangedColor);
                 }
                 switch (iChangedColor)
                 {

@@ -160,7 +160,7 @@ namespace VolCurveManager.ViewModels
         {
             try
             {
-                List<String> arr = new List<string>();
+                List<String> arrMonth = new List<string>();
                 WriteLog();
                 for (int i = 1; i < MonthList.Count; i++)
                 {
@@ -169,11 +169,11 @@ namespace VolCurveManager.ViewModels
                     WriteLog(String.Format("Month:{0}, IsChecked:{1}", strMonth, objCheckBox.IsChecked));
                     if (objCheckBox.IsChecked == true)
                     {
-                        arr.Add(strMonth);
+                        arrMonth.Add(strMonth);
                     }
                 }
                 //發佈月份變更事件
-                m_objMonthChangedEventPlatform.Publish(arr);
+                m_objMonthChangedEventPlatform.Publish(arrMonth);
             }
             catch (Exception ex)
             {

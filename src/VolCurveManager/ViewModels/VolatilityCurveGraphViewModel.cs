@@ -61,7 +61,7 @@ namespace VolCurveManager.ViewModels
         /// <summary>
         /// 回復設定-隱藏折線
         /// </summary>
-        private string m_objRestoreSettingHideLine = "";
+        private string m_strRestoreSettingHideLine = "";
         /// <summary>
         /// 查歷史時間
         /// </summary>
@@ -436,7 +436,7 @@ namespace VolCurveManager.ViewModels
                 List<string> arrDataRecordIV = new List<string>();
 
                 // Hide Specify line segement
-                arrDataHideLine = new List<string>(m_objRestoreSettingHideLine.Split(';'));
+                arrDataHideLine = new List<string>(m_strRestoreSettingHideLine.Split(';'));
 
                 foreach (LineRenderableSeriesViewModel objItem in ChartSeries)
                 {
@@ -493,7 +493,7 @@ namespace VolCurveManager.ViewModels
                 string strRecordIV = objData.GetData("RecordIV").ToString();
                 string strHideLine = objData.GetData("HideLine").ToString();
 
-                m_objRestoreSettingHideLine = strHideLine;
+                m_strRestoreSettingHideLine = strHideLine;
                 SetRecordIV(strRecordIV);
             }
             catch (Exception ex)
@@ -506,12 +506,12 @@ namespace VolCurveManager.ViewModels
         {
             try
             {
-                if (!string.IsNullOrEmpty(m_objRestoreSettingHideLine))
+                if (!string.IsNullOrEmpty(m_strRestoreSettingHideLine))
                 {
-                    List<string> objData = m_objRestoreSettingHideLine.Split(';').ToList();
+                    List<string> arrHideLine = m_strRestoreSettingHideLine.Split(';').ToList();
                     foreach (var item in SelectorItem)
                     {
-                        if (objData.Contains(item.Name))
+                        if (arrHideLine.Contains(item.Name))
                         {
                             item.SetLineVisible(false);
                         }
@@ -631,9 +631,9 @@ namespace VolCurveManager.ViewModels
 
                         m_Underlying_G_price = dUnderlying_G_price;
 
-                        var keysWithMatchingValues = mapSourceIV.Keys.ToList();
+                        var arrStrikes = mapSourceIV.Keys.ToList();
 
-                        foreach (var key in keysWithMatchingValues)
+                        foreach (var key in arrStrikes)
                         {
                             if (!(dict_price_symbol.Keys).Contains((decimal)key))
                             {
@@ -687,9 +687,9 @@ namespace VolCurveManager.ViewModels
 
                         m_Underlying_G_price = dUnderlying_G_price;
 
-                        var keysWithMatchingValues = mapSourceIV.Keys.ToList();
+                        var arrStrikes = mapSourceIV.Keys.ToList();
 
-                        foreach (var key in keysWithMatchingValues)
+                        foreach (var key in arrStrikes)
                         {
                             if (!(dict_price_symbol.Keys).Contains((decimal)key))
                             {
@@ -1276,7 +1276,7 @@ namespace VolCurveManager.ViewModels
         /// <param name="bIsDisplayStockSplit">顯示股票摸擬</param>
         public void ProcessStrikeCountSymbol(ref List<string> arrSymbol, List<string> arrSourceCall, List<string> arrSourcePut, int iMiddleIndex, bool bIsMatchPrice, bool bIsDisplayStockSplit)
         {
-            int iVar = 1;
+            int iOffset = 1;
             WriteLog(string.Format("Call Count:{0}, Put Count:{1}, MiddleIndex:{2}, IsMatchPrice:{3}, IsDisplayStockSplit:{4}", arrSourceCall.Count, arrSourcePut.Count, iMiddleIndex, bIsMatchPrice, bIsDisplayStockSplit));
 
             if (bIsMatchPrice)
@@ -1284,30 +1284,30 @@ namespace VolCurveManager.ViewModels
 
             while (true)
             {
-                if (iMiddleIndex + iVar >= arrSourceCall.Count)
+                if (iMiddleIndex + iOffset >= arrSourceCall.Count)
                     break;
-                if (bIsDisplayStockSplit || !GlobalFunction.IsStockSplit(arrSourceCall[iMiddleIndex + iVar]))
+                if (bIsDisplayStockSplit || !GlobalFunction.IsStockSplit(arrSourceCall[iMiddleIndex + iOffset]))
                 {
-                    arrSymbol.Add(arrSourceCall[iMiddleIndex + iVar]);
+                    arrSymbol.Add(arrSourceCall[iMiddleIndex + iOffset]);
                 }
-                iVar++;
+                iOffset++;
             }
 
             if (bIsMatchPrice)
-                iVar = 1;
+                iOffset = 1;
             else
-                iVar = 0;
+                iOffset = 0;
 
             while (true)
             {
-                if (iMiddleIndex - iVar < 0)
+                if (iMiddleIndex - iOffset < 0)
                     break;
 
-                if (bIsDisplayStockSplit || !GlobalFunction.IsStockSplit(arrSourcePut[iMiddleIndex - iVar]))
+                if (bIsDisplayStockSplit || !GlobalFunction.IsStockSplit(arrSourcePut[iMiddleIndex - iOffset]))
                 {
-                    arrSymbol.Add(arrSourcePut[iMiddleIndex - iVar]);
+                    arrSymbol.Add(arrSourcePut[iMiddleIndex - iOffset]);
                 }
-                iVar++;
+                iOffset++;
             }
         }
 
@@ -1363,19 +1363,19 @@ namespace VolCurveManager.ViewModels
 
                     if (enumType == Legend.BIV)
                     {
-                        ControlTemplate it = m_objView.FindResource("BidPointMarkerStyle") as ControlTemplate;
+                        ControlTemplate objTemplate = m_objView.FindResource("BidPointMarkerStyle") as ControlTemplate;
                         SpritePointMarker pointMarker = new SpritePointMarker();
                         pointMarker.DataContext = pointMarker;
-                        pointMarker.PointMarkerTemplate = it;
+                        pointMarker.PointMarkerTemplate = objTemplate;
                         objLineRenderable.PointMarker = pointMarker;
                         objLineRenderable.StrokeThickness = 0;
                     }
                     else if (enumType == Legend.SIV)
                     {
-                        var it = m_objView.FindResource("AskPointMarkerStyle") as ControlTemplate;
+                        var objTemplate = m_objView.FindResource("AskPointMarkerStyle") as ControlTemplate;
                         SpritePointMarker pointMarker = new SpritePointMarker();
                         pointMarker.DataContext = pointMarker;
-                        pointMarker.PointMarkerTemplate = it;
+                        pointMarker.PointMarkerTemplate = objTemplate;
                         objLineRenderable.PointMarker = pointMarker;
                         objLineRenderable.StrokeThickness = 0;
                     }
@@ -1505,7 +1505,7 @@ namespace VolCurveManager.ViewModels
         /// <summary>
         /// 畫線
         /// </summary>
-        private void DrawLine(string strMonth, double iX, double dValue)
+        private void DrawLine(string strMonth, double dX, double dValue)
         {
             try
             {
@@ -1515,15 +1515,15 @@ namespace VolCurveManager.ViewModels
                 if (m_mapDataSeriesAllMonth.ContainsKey(strMonth))
                 {
                     var chartLine = m_mapDataSeriesAllMonth[strMonth];
-                    if (chartLine.XValues.Contains(iX))
+                    if (chartLine.XValues.Contains(dX))
                     {
-                        chartLine.Update(iX, dValue);
+                        chartLine.Update(dX, dValue);
                     }
                     else
                     {
                         var listX = chartLine.XValues.ToList();
                         var listY = chartLine.YValues.ToList<double>();
-                        listX.Add(iX);
+                        listX.Add(dX);
                         listY.Add(dValue);
                         SortPoint(listX, listY);
                         chartLine.Clear();
@@ -1541,7 +1541,7 @@ namespace VolCurveManager.ViewModels
         /// <summary>
         /// 畫線
         /// </summary>
-        private void DrawLine(Legend enumType, double iX, double dValue, bool bCanNull = false)
+        private void DrawLine(Legend enumType, double dX, double dValue, bool bCanNull = false)
         {
             try
             {
@@ -1554,16 +1554,16 @@ namespace VolCurveManager.ViewModels
                     {
                         var chartLine = m_mapDataSeriesMonth[enumType];
 
-                        if (chartLine.XValues.Contains(iX))
+                        if (chartLine.XValues.Contains(dX))
                         {
-                            chartLine.Update(iX, dValue);
+                            chartLine.Update(dX, dValue);
                             ZoomExtents();
                         }
                         else
                         {
                             var listX = chartLine.XValues.ToList();
                             var listY = chartLine.YValues.ToList();
-                            listX.Add(iX);
+                            listX.Add(dX);
                             listY.Add(dValue);
 
                             SortPoint(listX, listY);

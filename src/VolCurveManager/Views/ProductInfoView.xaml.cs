@@ -167,20 +167,20 @@ namespace VolCurveManager.Views
                     dataGrid.ColumnReordered -= DataGrid_ColumnReordered; //dataGrid有關index會有ColumnReordered會自動發,需先暫時unsubscrible
                     if (strColumnDisplayIndex != "")
                     {
-                        Dictionary<int, int> arrColumnIndex = new Dictionary<int, int>();
+                        Dictionary<int, int> mapColumnIndex = new Dictionary<int, int>();
 
                         string[] arrColumnOldIndex = strColumnDisplayIndex.Split(';');
                         for (int i = 0; i < arrColumnOldIndex.Length; i++)
                         {
-                            arrColumnIndex.Add(int.Parse(arrColumnOldIndex[i]), i);
+                            mapColumnIndex.Add(int.Parse(arrColumnOldIndex[i]), i);
                         }
 
-                        for (int i = 0; i < arrColumnIndex.Count; i++)
+                        for (int i = 0; i < mapColumnIndex.Count; i++)
                         {
                                                    
                             if (dataGrid.Columns.Count > i)
                             {
-                                dataGrid.Columns[arrColumnIndex[i]].DisplayIndex = i;
+                                dataGrid.Columns[mapColumnIndex[i]].DisplayIndex = i;
                             }
                         }
                     }
