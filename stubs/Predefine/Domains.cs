@@ -15,19 +15,16 @@ namespace Puzzle.Predefine.Enum
 
 namespace Puzzle.Predefine.Domains
 {
-    public class ClassificationsGroupInfo
-    {
-        public string Code { get; set; }
-    }
-
     public class ExchangeInfo
     {
         public string Code { get; set; }
     }
 
     /// <summary>One option class: its months, its option symbols and its hot month.</summary>
-    public class ClassTypeInfo : ClassificationsGroupInfo
+    public class ClassTypeInfo
     {
+        public string Code { get; set; }
+
         public string Name { get; set; }
 
         public string HOT { get; set; }
