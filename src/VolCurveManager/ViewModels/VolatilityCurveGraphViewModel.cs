@@ -536,10 +536,12 @@ namespace VolCurveManager.ViewModels
                         string key = strData.Split('&')[0];
                         string[] strData2 = strData.Split('&')[1].Split(';');
 
-                        if (!m_mapRecordIVData.ContainsKey(key) || null == m_mapRecordIVData[key])
+                        if (!m_mapRecordIVData.ContainsKey(key))
                             m_mapRecordIVData[key] = new Dictionary<double, double>();
                         Dictionary<double, double> mapDict = m_mapRecordIVData[key];
                         m_mapSaveIVData[key] = mapDict;
+                        if (null == mapDict)
+                            continue;
 
                         foreach (string strItemData2 in strData2)
                         {
